@@ -1,0 +1,85 @@
+using VALVAVO.Solvano;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace VALVAVO
+{
+    /// <summary>
+    /// Interação lógica para ReportFilterWindow.xaml
+    /// </summary>
+    public partial class ReportFilterWindow : Window
+    {
+        public string cmd;
+        HttpClient httpClient;
+
+        public ReportFilterWindow(string cmd)
+        {
+            InitializeComponent();
+            
+            var handler = new HttpClientHandler();
+            handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+            httpClient = new HttpClient(handler);
+            
+            this.cmd = cmd;
+            StartOperation.Content = cmd.Split("/").Last();
+
+            var dtNow = DateTime.Now;
+
+            var dtStart = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0);
+            var dtEnd = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 23, 59, 59);
+
+            dateFrom.Text = dtStart.ToString();
+            dateTo.Text = dtEnd.ToString();
+        }
+
+        private void StartOperation_Click(object sender, RoutedEventArgs e)
+        {
+            var jsonObj = new JObject();
+
+            jsonObj["userId"] = Convert.ToInt32(Id_Textbox.Text.Trim());
+            jsonObj["startTime"] = dateFrom.Text.Trim();
+            jsonObj["endTime"] = dateTo.Text.Trim();
+
+
+            var jsonoptionals = new JObject();
+            jsonoptionals["refill"] = op_refill.IsChecked ?? false;
+            jsonoptionals["withdrawal"] = op_withdrawal.IsChecked ?? false;
+            jsonoptionals["payment"] = op_payment.IsChecked ?? false;
+            jsonoptionals["empty"] = op_empty.IsChecked ?? false;
+            jsonoptionals["empty_coins"] = op_empty_coins.IsChecked ?? false;
+            jsonoptionals["empty_notes"] = op_empty_notes.IsChecked ?? false;
+            jsonoptionals["float"] = op_float.IsChecked ?? false;
+            jsonoptionals["float_Coins"] = op_float_coins.IsChecked ?? false;
+            jsonoptionals["float_notes"] = op_float_notes.IsChecked ?? false;
+            jsonoptionals["cashbox"] = op_cashbox.IsChecked ?? false;
+            jsonoptionals["cashbox_coins"] = op_coins.IsChecked ?? false;
+            jsonoptionals["cashbox_notes"] = op_notes.IsChecked ?? false;
+            jsonoptionals["withdrawal_denominations"] = op_withdrawal_denominations.IsChecked ?? false;
+            jsonoptionals["change_denominations"] = op_change_denominations.IsChecked ?? false;
+            jsonoptionals["correct_level"] = op_correct_level.IsChecked ?? false;
+            jsonoptionals["deposit"] = op_deposit.IsChecked ?? false;
+            jsonoptionals["register_closure"] = op_register_closure.IsChecked ?? false;
+
+            jsonObj["operations"] = jsonoptionals;
+            SolvanoSendAsync(cmd, jsonObj.ToString());
+            Close();
+        }
+
+        private void SolvanoSendAsync(string url, string msg = "")
+        {
+            if (msg == "") msg = new JObject().ToString();
+            Globals.GetLogger().WriteJSONRequest(Globals.GetAPIUrl() + url + Environment.NewLine + msg);
+            var stringContent = new StringContent(msg, Encoding.UTF8, "application/json");
+
+            if (url != "/user/Login") httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Globals.GetToken());
+            httpClient.PostAsync(Globals.GetAPIUrl() + url, stringContent);
+        }
+    }
+}

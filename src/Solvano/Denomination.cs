@@ -1,0 +1,62 @@
+using System.Windows.Media;
+
+namespace VALVAVO.Solvano
+{
+    public class Denomination
+    {
+        public string? Currency { get; set; }
+        public int Value { get; set; }
+        public int Level { get; set; }
+        public int Float_Level { get; set; }
+        public int Max_Level { get; set; }
+        public string? Type { get; set; }
+        public bool Status { get; set; }
+        public string? Routing { get; set; }
+        public int Selected_Amount { get; set; } = 0;
+
+        public Brush GetForeColor
+        {
+            get
+            {
+                // Level at or above Float_Level returns DarkBlue before the Max_Level test runs.
+                // For example, with float 10, max 50 and level 60, the result is DarkBlue. DarkRed
+                // appears only below the float level.
+                return Level >= Float_Level ? Brushes.DarkBlue :
+                    Level <= 0 ? Brushes.DarkRed :
+                    Level >= Max_Level ? Brushes.DarkRed : Brushes.DarkBlue;
+            }
+        }
+
+        /// <summary>
+        /// The "!" only silences the warning. After the parameterless constructor, Currency is
+        /// still null here.
+        /// </summary>
+        public string ValueFormatted => Globals.FormatCurrency(Value, Currency!);
+
+        public Denomination(int value, string currency, string type, int level, int float_level, int max_level, bool enabled, string routing)
+        {
+            this.Value = value;
+            this.Currency = currency;
+            this.Type = type;
+            this.Level = level;
+            this.Float_Level = float_level;
+            this.Max_Level = max_level;
+            this.Status = enabled;
+            this.Routing = routing;
+            this.Selected_Amount = 0;
+        }
+        /// <summary>
+        /// Level, Float_Level, Max_Level and Selected_Amount stay 0, Status stays false and Routing
+        /// stays null.
+        /// </summary>
+        public Denomination(int value, string currency, string type)
+        {
+            this.Value = value;
+            this.Currency = currency;
+            this.Type = type;
+        }
+        public Denomination()
+        {
+        }
+    }
+}
