@@ -143,7 +143,7 @@ namespace VALVAVO
                         level: count,
                         float_level: denom.Float_Level,
                         max_level: denom.Max_Level,
-                        status: denom.Status,
+                        enabled: denom.Status,
                         routing: denom.Routing
                     ));
 

@@ -150,7 +150,7 @@ namespace VALVAVO
 
         private void RestartPayment(int mancia)
         {
-            Transaction t = Solvano.Globals.GetDevice().ActiveTransaction;
+            Solvano.Transaction t = Solvano.Globals.GetDevice().ActiveTransaction;
             tipsOverlay.Visibility = Visibility.Hidden;
             int smallest_denom = Solvano.Globals.GetDevice().denominations
                 .Where(d => d.Value > 0)

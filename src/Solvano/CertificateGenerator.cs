@@ -46,6 +46,7 @@ namespace VALVAVO.Solvano
                 var certName = "localhost";
                 var pfxFilePath = folderPath + Path.DirectorySeparatorChar + "server.pfx";
                 var password = "solvano";
+                Directory.CreateDirectory(folderPath);
 
                 // Generate the self-signed certificate
                 X509Certificate2 certificate = GenerateSelfSignedCertificate(certName, GetLocalIPs());

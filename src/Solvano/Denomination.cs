@@ -18,12 +18,12 @@ namespace VALVAVO.Solvano
         {
             get
             {
-                // Level at or above Float_Level returns DarkBlue before the Max_Level test runs.
-                // For example, with float 10, max 50 and level 60, the result is DarkBlue. DarkRed
-                // appears only below the float level.
-                return Level >= Float_Level ? Brushes.DarkBlue :
-                    Level <= 0 ? Brushes.DarkRed :
-                    Level >= Max_Level ? Brushes.DarkRed : Brushes.DarkBlue;
+                // A full entry (level at or over Max_Level) is DarkRed, and so is an empty one
+                // that should hold a float level. For example, with float 10, max 50 and level
+                // 60, the result is DarkRed.
+                return Level >= Max_Level ? Brushes.DarkRed :
+                    Level >= Float_Level ? Brushes.DarkBlue :
+                    Level <= 0 ? Brushes.DarkRed : Brushes.DarkBlue;
             }
         }
 

@@ -185,17 +185,19 @@ namespace VALVAVO.Solvano
 			{
 				val += den.Value * den.Level;
 			}
-			_ = new Transaction("change_denominations", reason, reference, val);
+			Transaction change = new Transaction("change_denominations", reason, reference, val);
 
 			// Not marked as background, so this waiting thread keeps the process alive, unlike the
-			// payment thread.
+			// payment thread. It ends without dispensing once CancelChange has closed its transaction.
 			Thread thread = new Thread(() =>
 			{
 				do
 				{
 					Thread.Sleep(100);
 				}
-				while (ActiveTransaction.Inserted < ActiveTransaction.Requested);
+				while (ActiveTransaction == change && ActiveTransaction.Inserted < ActiveTransaction.Requested);
+				if (ActiveTransaction != change)
+					return;
 				// Close payment popup
 				HidePaymentWindow();
 
@@ -303,7 +305,7 @@ namespace VALVAVO.Solvano
 
 				// The running copy has QueueAllowed false and QueuePosition 0, while the queued
 				// copy above keeps the caller's flag.
-				_ = new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
+				Transaction payment = new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
 					paymentInfo.Amount, 0, 0, 0, paymentInfo.Timeout, paymentInfo.TipsEnabled, paymentInfo.TipsAmount, 0, remoteIp,
 					false, paymentInfo.AllowExternalCancel, paymentInfo.CustomDisplayMessage)
 					{ QueuePosition = 0 };
@@ -320,9 +322,11 @@ namespace VALVAVO.Solvano
 					}
 					Thread.Sleep(200);
 				}
-				while (ActiveTransaction.Inserted < ActiveTransaction.TotalDue);
+				while (ActiveTransaction == payment && ActiveTransaction.Inserted < ActiveTransaction.TotalDue);
 
-				// after loop with timeout
+				// CancelPayment or CommitPayment closed this payment: what is active now is not ours.
+				if (ActiveTransaction != payment)
+					return;
 
 				int diff = ActiveTransaction.Inserted - ActiveTransaction.TotalDue;
 
@@ -365,9 +369,11 @@ namespace VALVAVO.Solvano
 		}
 		public void CommitTransaction()
 		{
-			// Closes without returning any inserted cash.
+			// Closes without returning any inserted cash. The payment thread ends without closing
+			// the payment window, so it is closed here, before a queued payment opens its own.
 			ActiveTransaction.Status = "stopping";
 			ActiveTransaction.End = "stopped";
+			HidePaymentWindow();
 			ActiveTransaction.CloseTransaction();
 			Globals.GetLogger().WriteActiveTransaction(); // This is needed in case the transaction does not dispense or transfer any notes
 		}

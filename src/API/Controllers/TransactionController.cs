@@ -15,7 +15,7 @@ namespace VALVAVO.API.Controllers
         public ActionResult StartRefill([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().Refill(t.Reason ?? "", t.Reference ?? ""), replaceReference: false);
+                Globals.GetDevice().Refill(t.Reason ?? "", t.Reference ?? ""), async: false);
         }
 
         [HttpPost("StopRefill")]
@@ -127,70 +127,70 @@ namespace VALVAVO.API.Controllers
         public ActionResult StartWithdrawal([FromBody] Withdrawal t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().Withdrawal(t.Amount ?? 0, t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().Withdrawal(t.Amount ?? 0, t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyAll")]
         public ActionResult StartEmptyAll([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyAll(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyAll(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyCoins")]
         public ActionResult StartEmptyCoins([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyCoins(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyCoins(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyNotes")]
         public ActionResult StartEmptyNotes([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyNotes(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyNotes(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartFloatAll")]
         public ActionResult StartFloatAll([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().FloatAll(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().FloatAll(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartFloatCoins")]
         public ActionResult StartFloatCoins([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().FloatCoins(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().FloatCoins(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartFloatNotes")]
         public ActionResult StartFloatNotes([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().FloatNotes(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().FloatNotes(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyCashboxAll")]
         public ActionResult StartEmptyCashboxAll([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyCashboxAll(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyCashboxAll(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyCashboxNotes")]
         public ActionResult StartEmptyCashboxNotes([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyCashboxNotes(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyCashboxNotes(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartEmptyCashboxCoins")]
         public ActionResult StartEmptyCashboxCoins([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().EmptyCashboxCoins(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().EmptyCashboxCoins(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpPost("StartWithdrawalDenominations")]
@@ -252,7 +252,7 @@ namespace VALVAVO.API.Controllers
         public ActionResult StartDeposit([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().StartDeposit(t.Reason ?? "", t.Reference ?? ""), replaceReference: false);
+                Globals.GetDevice().StartDeposit(t.Reason ?? "", t.Reference ?? ""), async: false);
         }
 
         [HttpPost("StopDeposit")]
@@ -266,7 +266,7 @@ namespace VALVAVO.API.Controllers
         public ActionResult StartRegisterClosure([FromBody] Transaction t)
         {
             return CheckIdleAndStart(() =>
-                Globals.GetDevice().StartRegisterClosure(t.Reason ?? "", t.Reference ?? ""), replaceReference: true);
+                Globals.GetDevice().StartRegisterClosure(t.Reason ?? "", t.Reference ?? ""), async: true);
         }
 
         [HttpGet("RegisterClosureAmount")]

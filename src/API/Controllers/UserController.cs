@@ -19,7 +19,7 @@ namespace VALVAVO.API.Controllers
     [Route("api/user")]
     public class UserController : SolvanoControllerBase
     {
-        private readonly string users_json = File.ReadAllText("users.json");
+        private readonly string users_json = System.IO.File.ReadAllText("users.json");
 
         private static object DefaultPermissions() => new
         {
