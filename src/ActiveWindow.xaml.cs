@@ -346,13 +346,13 @@ namespace VALVAVO
         
         private void Set_Max_Coins_Button_Click(object sender, RoutedEventArgs e)
         {
-            var denominationWindow = new DenominationsWindow(cmd.set_max_level_coins, "Insert float level for each denomination");
+            var denominationWindow = new DenominationsWindow(cmd.set_max_level_coins, "Insert max level for each denomination");
             denominationWindow.Show();
         }
             
         private void Set_Max_Notes_Button_Click(object sender, RoutedEventArgs e)
         {
-            var denominationWindow = new DenominationsWindow(cmd.set_max_level_notes, "Insert float level for each denomination");
+            var denominationWindow = new DenominationsWindow(cmd.set_max_level_notes, "Insert max level for each denomination");
             denominationWindow.Show();
         }
 
