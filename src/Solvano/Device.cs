@@ -27,6 +27,7 @@ namespace VALVAVO.Solvano
 
 		// Current device status
 		private string Status = "idle";
+		private readonly object paymentStart = new object();
 		private int max_cashbox = 500;
 
 		public string SerialNumber = "0123 01 0123 01 01234";
@@ -279,36 +280,39 @@ namespace VALVAVO.Solvano
 		public void Transaction(API.Content.StartPayment paymentInfo, string remoteIp = "")
 		{
 			// Runs on its own thread so the caller is not blocked while cash is awaited. A busy
-			// device queues the request only when QueueAllowed is set; otherwise the request
-			// starts at once.
+			// device queues the request; an idle one starts it at once. The check and the start
+			// are one step, so two requests can't both find the device idle.
 			var t = new Thread(() =>
 			{
 				Stopwatch stopWatch = new Stopwatch();
 				stopWatch.Start();
 
-				// Check if there is already a transaction
-				if (paymentInfo.QueueAllowed && GetDeviceStatus() != "idle")
+				Transaction payment;
+				lock (paymentStart)
 				{
-					// At this point, we already have a transaction: it can def. be enqueued but not be run directly.
-					Globals.GetDevice().TransactionQueue.Add(new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
-						paymentInfo.Amount, 0, 0, 0, paymentInfo.Timeout, paymentInfo.TipsEnabled, paymentInfo.TipsAmount, 0, remoteIp,
-						paymentInfo.QueueAllowed, paymentInfo.AllowExternalCancel, paymentInfo.CustomDisplayMessage));
+					// Check if there is already a transaction
+					if (GetDeviceStatus() != "idle")
+					{
+						// At this point, we already have a transaction: it can def. be enqueued but not be run directly.
+						Globals.GetDevice().TransactionQueue.Add(new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
+							paymentInfo.Amount, 0, 0, 0, paymentInfo.Timeout, paymentInfo.TipsEnabled, paymentInfo.TipsAmount, 0, remoteIp,
+							true, paymentInfo.AllowExternalCancel, paymentInfo.CustomDisplayMessage));
+						Globals.GetLogger().UpdateQueue();
+						return;
+					}
+					// Report queue now
 					Globals.GetLogger().UpdateQueue();
-					return;
+
+					// Start transaction
+					// Show payment popup with features settings
+					ShowPaymentWindow(paymentInfo);
+
+					// The running copy has QueueAllowed false and QueuePosition 0.
+					payment = new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
+						paymentInfo.Amount, 0, 0, 0, paymentInfo.Timeout, paymentInfo.TipsEnabled, paymentInfo.TipsAmount, 0, remoteIp,
+						false, paymentInfo.AllowExternalCancel, paymentInfo.CustomDisplayMessage)
+						{ QueuePosition = 0 };
 				}
-				// Report queue now
-				Globals.GetLogger().UpdateQueue();
-
-				// Start transaction
-				// Show payment popup with features settings
-				ShowPaymentWindow(paymentInfo);
-
-				// The running copy has QueueAllowed false and QueuePosition 0, while the queued
-				// copy above keeps the caller's flag.
-				Transaction payment = new Transaction("payment", paymentInfo.Reason, paymentInfo.Reference,
-					paymentInfo.Amount, 0, 0, 0, paymentInfo.Timeout, paymentInfo.TipsEnabled, paymentInfo.TipsAmount, 0, remoteIp,
-					false, paymentInfo.AllowExternalCancel, paymentInfo.CustomDisplayMessage)
-					{ QueuePosition = 0 };
 				do
 				{
 					// Timeout is in seconds and is checked every 200 ms; a value of 0 or less
@@ -322,10 +326,10 @@ namespace VALVAVO.Solvano
 					}
 					Thread.Sleep(200);
 				}
-				while (ActiveTransaction == payment && ActiveTransaction.Inserted < ActiveTransaction.TotalDue);
+				while (ActiveTransaction == payment && payment.Status == "running" && ActiveTransaction.Inserted < ActiveTransaction.TotalDue);
 
-				// CancelPayment or CommitPayment closed this payment: what is active now is not ours.
-				if (ActiveTransaction != payment)
+				// CancelPayment or CommitPayment has taken this payment over, or closed it.
+				if (ActiveTransaction != payment || payment.Status != "running")
 					return;
 
 				int diff = ActiveTransaction.Inserted - ActiveTransaction.TotalDue;
@@ -351,19 +355,19 @@ namespace VALVAVO.Solvano
 
 		public void CancelTransaction()
 		{
-			// All inserted cash is refunded as greedy change before the status is set; only End
-			// differs from TimeoutTransaction.
+			// The status is set first, so the waiting payment thread stops before all inserted
+			// cash is refunded as greedy change; only End differs from TimeoutTransaction.
+			ActiveTransaction.Status = "cancelling";
 			int inserted = ActiveTransaction.Inserted;
 			Dispense_Cash(inserted);
-			ActiveTransaction.Status = "cancelling";
 			ActiveTransaction.End = "canceled";
 			ActiveTransaction.CloseTransaction();
 		}
 		public void TimeoutTransaction()
 		{
+			ActiveTransaction.Status = "cancelling";
 			int inserted = ActiveTransaction.Inserted;
 			Dispense_Cash(inserted);
-			ActiveTransaction.Status = "cancelling";
 			ActiveTransaction.End = "timeout";
 			ActiveTransaction.CloseTransaction();
 		}
@@ -437,6 +441,11 @@ namespace VALVAVO.Solvano
 				den = denominations[FindDenomination(amount, "cashbox")];
 				den.Routing = "cashbox";
 				den.Level++;
+			}
+			else
+			{
+				// A coin has no cashbox to overflow into: with its recycler full it is refused.
+				return;
 			}
 
 			bool exists = false;
@@ -594,10 +603,10 @@ namespace VALVAVO.Solvano
 						}
 						else
 						{
-							// Out of stock. The remainder so far replaces Not_dispensed, and only
-							// this denomination's loop ends; later entries in the list are still
-							// tried in this pass.
-							ActiveTransaction.Not_dispensed = val;
+							// Out of stock. The pieces of this entry still owed go to
+							// Not_dispensed, and only this denomination's loop ends; later entries
+							// in the list are still tried in this pass.
+							ActiveTransaction.Not_dispensed += den.Value * (den.Level - i);
 							break;
 						}
 

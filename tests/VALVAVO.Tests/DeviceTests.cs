@@ -66,6 +66,21 @@ namespace VALVAVO.Tests
         }
 
         [Fact]
+        public void CoinIntoAFullRecyclerIsRefusedUncredited()
+        {
+            device.SetZeroLevels();
+            Denomination coin = device.denominations[device.FindDenomination(200, "recycle")];
+            coin.Max_Level = 0;
+            Transaction payment = new Transaction("payment", requested: 1000);
+
+            device.Insert_Cash(200);
+
+            Assert.Equal((0, 0), (payment.Inserted, coin.Level));
+            Assert.Empty(payment.denominations_inserted);
+            _ = new Transaction("idle");
+        }
+
+        [Fact]
         public void NewTransactionRunsUnlessQueuedAndTipsAddToWhatIsDue()
         {
             Transaction refill = new Transaction("refill");

@@ -12,9 +12,10 @@ namespace VALVAVO.API.Controllers
         public ActionResult LastTransaction()
         {
             if (!CheckToken()) return SolvanoForbidden();
-            // Last() throws when the report is empty, so at least one finished transaction must
-            // exist before this endpoint is called.
-            var lastTransaction = Globals.GetDevice().TransactionReport.Last();
+            // Before any transaction has finished, the report is empty and there is none to show.
+            var lastTransaction = Globals.GetDevice().TransactionReport.LastOrDefault();
+            if (lastTransaction == null)
+                return SolvanoOk(new SolvanoResponse(5, "No operation active").GetResponseBody());
 
             var response = new
             {
@@ -31,7 +32,7 @@ namespace VALVAVO.API.Controllers
                 successful = lastTransaction.Not_dispensed <= 0,
                 is_finished = true,
                 paid = false,
-                cancelled = false,
+                cancelled = lastTransaction.End == "canceled",
                 cancel_disabled = false,
                 end = lastTransaction.End,
                 type = "cash",
@@ -86,9 +87,9 @@ namespace VALVAVO.API.Controllers
                 queue_position = activeTransaction.QueuePosition,
                 cash_safe_number = 0,
                 successful = activeTransaction.Not_dispensed <= 0,
-                is_finished = true,
+                is_finished = activeTransaction.Operation == "idle",
                 paid = false,
-                cancelled = true,
+                cancelled = activeTransaction.End == "canceled",
                 cancel_disabled = false,
                 status = activeTransaction.Status,
                 allow_external_cancel = activeTransaction.AllowExternalCancel,

@@ -6,7 +6,7 @@ namespace VALVAVO.API.Controllers
 {
     [ApiController]
     [Route("api/display")]
-    internal class DisplayController : SolvanoControllerBase
+    public class DisplayController : SolvanoControllerBase
     {
         public async Task<IActionResult> Websocket()
         {
@@ -16,12 +16,14 @@ namespace VALVAVO.API.Controllers
             try
             {
                 // Incoming messages are read into a new 4096-byte buffer and discarded. The loop
-                // only keeps the socket open until it closes.
+                // only keeps the socket open until the client closes it, and answers its close.
                 while (webSocket.State != WebSocketState.Closed)
                 {
                     var buffer = new byte[4096];
                     var segment = new ArraySegment<byte>(buffer);
-                    await webSocket.ReceiveAsync(segment, CancellationToken.None);
+                    var result = await webSocket.ReceiveAsync(segment, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close)
+                        await webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
                 }
             }
             catch (Exception)

@@ -105,8 +105,10 @@ namespace VALVAVO.API.Controllers
             if (!CheckToken())
                 return SolvanoForbidden();
                 
-            Transaction? lt = Globals.GetDevice().TransactionReport.Last();
-            
+            Transaction? lt = Globals.GetDevice().TransactionReport.LastOrDefault();
+            if (lt == null)
+                return SolvanoOk(new SolvanoResponse(5, "No operation active").GetResponseBody());
+
             var transaction = new
             {
                 transactionId       = lt.Id,

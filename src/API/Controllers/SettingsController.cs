@@ -190,13 +190,13 @@ namespace VALVAVO.API.Controllers
                 return SolvanoForbidden();
 
             var d = Globals.GetDevice();
-            // Each entry is matched by value among "recycle" denominations only, with no coin/note
-            // type check. The note endpoint runs the identical loop. Values that aren't found (-1)
-            // are skipped silently, and the reply is still "No error". If a value appears twice in
-            // the body, the later entry's status is the one kept.
+            // Each entry is matched by value among "recycle" coins only; the note endpoint runs
+            // the same loop for notes. Values that aren't found (-1) are skipped silently, and the
+            // reply is still "No error". If a value appears twice in the body, the later entry's
+            // status is the one kept.
             foreach (var i in t.Denominations)
             {
-                var index = d.FindDenomination(i.Value, "recycle");
+                var index = d.denominations.FindIndex(n => n.Value == i.Value && n.Routing == "recycle" && n.Type == "coin");
                 if (index != -1)
                     d.denominations[index].Status = i.Status;
             }
@@ -217,7 +217,7 @@ namespace VALVAVO.API.Controllers
             var d = Globals.GetDevice();
             foreach (var i in t.Denominations)
             {
-                var index = d.FindDenomination(i.Value, "recycle");
+                var index = d.denominations.FindIndex(n => n.Value == i.Value && n.Routing == "recycle" && n.Type == "note");
                 if (index != -1)
                     d.denominations[index].Status = i.Status;
             }

@@ -7,10 +7,11 @@ namespace VALVAVO.API.Controllers
 {
     /// <summary>
     /// Shared helpers: the token check, the two reply shapes every endpoint uses, and guards that
-    /// run an action only in a given device state.
+    /// run an action only in a given device state. None of them is an endpoint.
     /// </summary>
     public class SolvanoControllerBase : ControllerBase
     {
+        [NonAction]
         public bool CheckToken()
         {
             // The "Bearer " prefix is removed by plain replacement. A missing header gives an
@@ -19,6 +20,7 @@ namespace VALVAVO.API.Controllers
             return TokenManager.ValidateToken(Request.Headers.Authorization.ToString().Replace("Bearer ", "")) != null;
         }
 
+        [NonAction]
         public OkObjectResult SolvanoOk(object response)
         {
             Globals.GetLogger().WriteJSONResponse(JObject.FromObject(response).ToString());
@@ -32,6 +34,7 @@ namespace VALVAVO.API.Controllers
             return Ok(response);
         }
 
+        [NonAction]
         public ActionResult SolvanoForbidden()
         {
             Globals.GetLogger().WriteJSONResponse("401 - Unauthorized\nYou need to Login first.");

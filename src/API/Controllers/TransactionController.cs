@@ -32,6 +32,8 @@ namespace VALVAVO.API.Controllers
             if (!CheckToken()) return SolvanoForbidden();
             if (Globals.GetDispenseOutput() == DispenseOutput.DEVICE_ERROR)
                 return SolvanoOk(new SolvanoResponse(6, "Device error").GetResponseBody());
+            if (t.Amount < 0 || t.TipsAmount < 0)
+                return SolvanoOk(new SolvanoResponse(2, "Invalid parameters").GetResponseBody());
 
             if (Globals.GetDevice().GetDeviceStatus() != "idle")
             {
@@ -62,12 +64,12 @@ namespace VALVAVO.API.Controllers
                     Globals.GetDevice().Transaction(t, senderIp);
                     return SolvanoOk(new SolvanoResponse(0, "No error").GetResponseBody());
                 }
+
+                // Only a payment can be queued behind; any other operation keeps the device busy.
+                return SolvanoOk(new SolvanoResponse(4, "Other operation active").GetResponseBody());
             }
 
-            if (t.Amount < 0 || t.TipsAmount < 0)
-                return SolvanoOk(new SolvanoResponse(2, "Invalid parameters").GetResponseBody());
-
-            Globals.GetDevice().Transaction(t, "");
+            Globals.GetDevice().Transaction(t, senderIp);
 
             // Wait until the payment operation is active
             do { } while (Globals.GetDevice().ActiveTransaction.Operation != "payment");
@@ -82,7 +84,9 @@ namespace VALVAVO.API.Controllers
             if (Globals.GetDevice().GetDeviceStatus() != "payment")
                 return SolvanoOk(new SolvanoResponse(5, "No operation active").GetResponseBody());
 
-            if (Globals.GetDevice().ActiveTransaction.Inserted >= Globals.GetDevice().ActiveTransaction.TotalDue)
+            // A paid payment, or one that a timeout or cancel is already refunding, can't be cancelled.
+            if (Globals.GetDevice().ActiveTransaction.Inserted >= Globals.GetDevice().ActiveTransaction.TotalDue
+                || Globals.GetDevice().ActiveTransaction.Status != "running")
                 return SolvanoOk(new SolvanoResponse(3, "Cannot process command").GetResponseBody());
 
             // Remove sender IP from queue
@@ -102,6 +106,9 @@ namespace VALVAVO.API.Controllers
                     if (compact)
                         Globals.GetDevice().TransactionQueue[i].QueuePosition--;
                 }
+                // A caller who was only queued leaves the other client's payment running.
+                if (compact && Globals.GetDevice().ActiveTransaction.SenderIp != senderIp)
+                    return SolvanoOk(new SolvanoResponse(0, "No error").GetResponseBody());
             }
 
             System.Threading.Tasks.Task.Run(() => Globals.GetDevice().CancelTransaction());

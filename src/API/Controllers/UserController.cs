@@ -112,7 +112,7 @@ namespace VALVAVO.API.Controllers
 
             var content = new
             {
-                IdUser = 0,
+                IdUser = user.Id,
                 Enabled = true,
                 Name = user.Username,
                 FirstName = "first name",
@@ -150,7 +150,7 @@ namespace VALVAVO.API.Controllers
             {
                 content.Add(new
                 {
-                    IdUser = 0,
+                    IdUser = user.Id,
                     Enabled = true,
                     Name = user.Username,
                     FirstName = user.Username,

@@ -35,6 +35,8 @@ namespace VALVAVO.APP.Services
             // Request fields stay optional: the console sends {} for calls without fields.
             builder.Services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
             server = builder.Build();
+            // DisplayController's websocket needs the websocket middleware.
+            server.UseWebSockets();
             server.MapControllers();
             server.Start();
 
