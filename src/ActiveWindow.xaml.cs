@@ -32,7 +32,7 @@ namespace VALVAVO
         {
             InitializeComponent();
             HttpClientHandler handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+            handler.ServerCertificateCustomValidationCallback = CertificateGenerator.IsServerCertificate;
             httpClient = new HttpClient(handler);
         }
         
@@ -59,7 +59,7 @@ namespace VALVAVO
                 if (operation == "withdrawal")
                 {
                     requested = (int) rnd.Next(15000);
-                    storable = i % 12 == 0 ? requested / -(int) Math.Round(rnd.Next(10000) / 10d) * 10 : requested; // 1 transaction with not dispensed amount
+                    storable = i % 12 == 0 ? requested - rnd.Next(requested) / 10 * 10 : requested; // 1 transaction with not dispensed amount
                     recyclable = 0;
                     devicable = requested - storable;
                 }
@@ -80,7 +80,7 @@ namespace VALVAVO
                     devicable = 0;
                 }
                 
-                if (operation == "empty_cashbox")
+                if (operation == "cashbox")
                 {
                     requested = (int) Math.Round(rnd.Next(100000) / 10d) * 10;
                     recyclable = 0;
@@ -99,7 +99,7 @@ namespace VALVAVO
                 
                 if (storable > 0)
                 {
-                    tr.denominations_dispensed.AddRange(RandomDenominationBreakdown(storable, operation == "empty_cashbox" ? "cashbox" : "recycle"));
+                    tr.denominations_dispensed.AddRange(RandomDenominationBreakdown(storable, operation == "cashbox" ? "cashbox" : "recycle"));
                 }
                 
                 
@@ -316,7 +316,7 @@ namespace VALVAVO
             Globals.SetDispenseOutput(DispenseOutput.NONE);
         }
 
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             if (msg == "")
             {
@@ -329,7 +329,14 @@ namespace VALVAVO
             {
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Globals.GetToken());
             }
-            httpClient.PostAsync(Globals.GetAPIUrl() + url, content);
+            try
+            {
+                (await httpClient.PostAsync(Globals.GetAPIUrl() + url, content)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
 
         private void Set_Float_Coins_Button_Click(object sender, RoutedEventArgs e)

@@ -24,7 +24,7 @@ namespace VALVAVO
             InitializeComponent();
             
             var handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+            handler.ServerCertificateCustomValidationCallback = CertificateGenerator.IsServerCertificate;
             httpClient = new HttpClient(handler);
             
             this.cmd = cmd;
@@ -43,7 +43,15 @@ namespace VALVAVO
         {
             var jsonObj = new JObject();
 
-            jsonObj["userId"] = Convert.ToInt32(Id_Textbox.Text.Trim());
+            try
+            {
+                jsonObj["userId"] = Convert.ToInt32(Id_Textbox.Text.Trim());
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Invalid user id");
+                return;
+            }
             jsonObj["startTime"] = dateFrom.Text.Trim();
             jsonObj["endTime"] = dateTo.Text.Trim();
 
@@ -72,14 +80,21 @@ namespace VALVAVO
             Close();
         }
 
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             if (msg == "") msg = new JObject().ToString();
             Globals.GetLogger().WriteJSONRequest(Globals.GetAPIUrl() + url + Environment.NewLine + msg);
             var stringContent = new StringContent(msg, Encoding.UTF8, "application/json");
 
             if (url != "/user/Login") httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Globals.GetToken());
-            httpClient.PostAsync(Globals.GetAPIUrl() + url, stringContent);
+            try
+            {
+                (await httpClient.PostAsync(Globals.GetAPIUrl() + url, stringContent)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
     }
 }

@@ -23,7 +23,7 @@ namespace VALVAVO
         {
             InitializeComponent();
             var handler = new HttpClientHandler();
-            handler.ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator;
+            handler.ServerCertificateCustomValidationCallback = CertificateGenerator.IsServerCertificate;
             httpClient = new HttpClient(handler);
             this.cmd = cmd;
             StartOperation.Content = cmd.Split("/").Last();
@@ -51,14 +51,21 @@ namespace VALVAVO
             this.Close();
         }
 
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             if (msg == "") msg = new JObject().ToString();
             Globals.GetLogger().WriteJSONRequest(Globals.GetAPIUrl() + url + Environment.NewLine + msg);
             var stringContent = new StringContent(msg, Encoding.UTF8, "application/json");
 
             if (url != "/user/Login") httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Globals.GetToken());
-            httpClient.PostAsync(Globals.GetAPIUrl() + url, stringContent);
+            try
+            {
+                (await httpClient.PostAsync(Globals.GetAPIUrl() + url, stringContent)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
     }
 }

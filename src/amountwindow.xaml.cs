@@ -53,11 +53,11 @@ namespace VALVAVO
         }
 
         // POST request
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
+                ServerCertificateCustomValidationCallback = Solvano.CertificateGenerator.IsServerCertificate
             };
             HttpClient httpClient = new HttpClient(handler);
 
@@ -74,7 +74,14 @@ namespace VALVAVO
             }
 
             string requestUrl = Solvano.Globals.GetAPIUrl() + url;
-            httpClient.PostAsync(requestUrl, c);
+            try
+            {
+                (await httpClient.PostAsync(requestUrl, c)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
     }
 }

@@ -30,7 +30,7 @@ namespace VALVAVO
 
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
+                ServerCertificateCustomValidationCallback = CertificateGenerator.IsServerCertificate
             };
             httpClient = new HttpClient(handler);
 
@@ -44,7 +44,7 @@ namespace VALVAVO
             selectorDescription.Text = selectorDescriptionText;
         }
 
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             if (msg == "")
             {
@@ -60,7 +60,14 @@ namespace VALVAVO
             }
 
             string requestUrl = Solvano.Globals.GetAPIUrl() + url;
-            httpClient.PostAsync(requestUrl, c);
+            try
+            {
+                (await httpClient.PostAsync(requestUrl, c)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
 
         private void StartOperation_Click(object sender, RoutedEventArgs e)

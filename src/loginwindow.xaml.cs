@@ -21,7 +21,7 @@ namespace VALVAVO
             
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
+                ServerCertificateCustomValidationCallback = Solvano.CertificateGenerator.IsServerCertificate
             };
             httpClient = new HttpClient(handler);
 
@@ -38,7 +38,7 @@ namespace VALVAVO
         }
 
         // POST request
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             if (msg == "")
             {
@@ -54,7 +54,14 @@ namespace VALVAVO
             }
 
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
-            httpClient.PostAsync(Solvano.Globals.GetAPIUrl() + url, c);
+            try
+            {
+                (await httpClient.PostAsync(Solvano.Globals.GetAPIUrl() + url, c)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
     }
 }

@@ -106,11 +106,11 @@ namespace VALVAVO
             SolvanoSendAsync(commands.cancel_payment);
         }
 
-        private void SolvanoSendAsync(string url, string msg = "")
+        private async void SolvanoSendAsync(string url, string msg = "")
         {
             var handler = new HttpClientHandler()
             {
-                ServerCertificateCustomValidationCallback = HttpClientHandler.DangerousAcceptAnyServerCertificateValidator
+                ServerCertificateCustomValidationCallback = CertificateGenerator.IsServerCertificate
             };
             HttpClient httpClient = new HttpClient(handler);
 
@@ -128,7 +128,14 @@ namespace VALVAVO
             }
 
             string requestUrl = Solvano.Globals.GetAPIUrl() + url;
-            httpClient.PostAsync(requestUrl, c);
+            try
+            {
+                (await httpClient.PostAsync(requestUrl, c)).EnsureSuccessStatusCode();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Request failed: " + ex.Message);
+            }
         }
 
         // Click methods for the tip buttons

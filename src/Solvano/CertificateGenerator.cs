@@ -1,5 +1,7 @@
 using System.IO;
 using System.Net;
+using System.Net.Http;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows;
@@ -119,6 +121,21 @@ namespace VALVAVO.Solvano
                     System.DateTimeOffset.Now,
                     System.DateTimeOffset.Now.AddYears(100));
             }
+        }
+
+        /// <summary>
+        /// Checks the server's certificate for the console's own requests: one that this machine
+        /// trusts, or the one in Certificates/server.pfx that the server itself presents.
+        /// </summary>
+        public static bool IsServerCertificate(HttpRequestMessage request, X509Certificate2? certificate, X509Chain? chain, SslPolicyErrors errors)
+        {
+            if (errors == SslPolicyErrors.None)
+                return true;
+            string pfxFile = Path.Combine(Environment.CurrentDirectory, "Certificates", "server.pfx");
+            if (certificate == null || !File.Exists(pfxFile))
+                return false;
+            using X509Certificate2 server = X509CertificateLoader.LoadPkcs12FromFile(pfxFile, "solvano");
+            return certificate.RawData.AsSpan().SequenceEqual(server.RawData);
         }
 
         /// <summary>

@@ -1,4 +1,6 @@
 using System.Net;
+using System.Net.Http;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using VALVAVO.Solvano;
@@ -29,6 +31,30 @@ namespace VALVAVO.Tests
             finally
             {
                 File.Delete(pfxFile);
+            }
+        }
+
+        [Fact]
+        public void ConsoleTrustsTheServersOwnCertificateOnly()
+        {
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            string current = Environment.CurrentDirectory;
+            using X509Certificate2 own = CertificateGenerator.GenerateSelfSignedCertificate("localhost", new[] { "127.0.0.1" });
+            using X509Certificate2 other = CertificateGenerator.GenerateSelfSignedCertificate("localhost", new[] { "127.0.0.1" });
+            try
+            {
+                Directory.CreateDirectory(Path.Combine(folder, "Certificates"));
+                CertificateGenerator.ExportToPfx(own, Path.Combine(folder, "Certificates", "server.pfx"), "solvano");
+                Environment.CurrentDirectory = folder;
+
+                var errors = SslPolicyErrors.RemoteCertificateChainErrors;
+                Assert.True(CertificateGenerator.IsServerCertificate(new HttpRequestMessage(), own, null, errors));
+                Assert.False(CertificateGenerator.IsServerCertificate(new HttpRequestMessage(), other, null, errors));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Directory.Delete(folder, true);
             }
         }
 
