@@ -25,8 +25,8 @@ namespace VALVAVO
         private Solvano.Commands cmd = new Solvano.Commands();
         private HttpClient httpClient;
 
-        // Transaction queue
-        private string[] transactions = {"refill", "withdrawal", "payment", "cashbox", "change", "payment", "payment", "payment", "payment", "payment"};
+        // Operations of the generated transaction history
+        private string[] operations = {"refill", "withdrawal", "payment", "cashbox", "change", "payment", "payment", "payment", "payment", "payment"};
 
         public ActiveWindow()
         {
@@ -41,65 +41,65 @@ namespace VALVAVO
             var rnd = new Random();
             for (var i = 0; i < 100; i++)
             {
-                var idx = rnd.Next(transactions.Count() -1 );
-                var operation = transactions[idx];
+                var idx = rnd.Next(operations.Count() -1 );
+                var operation = operations[idx];
                 int requested = 0;
-                int recyclable = 0;
-                int storable = 0;
-                int devicable = 0;
+                int inserted = 0;
+                int dispensed = 0;
+                int notDispensed = 0;
                 
                 if (operation == "refill")
                 {
-                    recyclable = (int) Math.Round(rnd.Next(25000) / 10d) * 10;
+                    inserted = (int) Math.Round(rnd.Next(25000) / 10d) * 10;
                     requested = 0;
-                    storable = 0;
-                    devicable = 0;
+                    dispensed = 0;
+                    notDispensed = 0;
                 }
                 
                 if (operation == "withdrawal")
                 {
-                    requested = (int) rnd.Next(15000);
-                    storable = i % 12 == 0 ? requested - rnd.Next(requested) / 10 * 10 : requested; // 1 transaction with not dispensed amount
-                    recyclable = 0;
-                    devicable = requested - storable;
+                    requested = rnd.Next(15000);
+                    dispensed = i % 12 == 0 ? requested - rnd.Next(requested) / 10 * 10 : requested; // 1 transaction with not dispensed amount
+                    inserted = 0;
+                    notDispensed = requested - dispensed;
                 }
 
                 if (operation == "payment")
                 {
                     requested = (int) Math.Round(rnd.Next(10000) / 10d) * 10;
-                    recyclable = requested +  (int) Math.Round(rnd.Next(500, 10000) / 10d) * 10;
-                    storable = i % 14 == 0 ? 0 : recyclable - requested; // 1 transaction with 0 tips
-                    devicable = recyclable - requested - storable;
+                    inserted = requested +  (int) Math.Round(rnd.Next(500, 10000) / 10d) * 10;
+                    dispensed = i % 14 == 0 ? 0 : inserted - requested; // 1 transaction with 0 tips
+                    notDispensed = inserted - requested - dispensed;
                 }
                 
                 if (operation == "change")
                 {
                     requested = (int) Math.Round(rnd.Next(10000) / 10d) * 10;
-                    recyclable = requested;
-                    storable = requested;
-                    devicable = 0;
+                    inserted = requested;
+                    dispensed = requested;
+                    notDispensed = 0;
                 }
                 
                 if (operation == "cashbox")
                 {
                     requested = (int) Math.Round(rnd.Next(100000) / 10d) * 10;
-                    recyclable = 0;
-                    storable = requested;
-                    devicable = 0;
+                    inserted = 0;
+                    dispensed = requested;
+                    notDispensed = 0;
                 }
                 
                 
                 
-                var tr = new VALVAVO.Solvano.Transaction(operation, "Simulator example operation", "", requested, recyclable, storable, devicable, 0, false);
+                var tr = new VALVAVO.Solvano.Transaction(operation, "Simulator example operation", "", requested, inserted, dispensed, notDispensed, 0, false);
 
-                if (recyclable > 0)
+                if (inserted > 0)
                 {
-                    tr.denominations_inserted.AddRange(RandomDenominationBreakdown(recyclable, "recycle"));
+                    tr.denominations_inserted.AddRange(RandomDenominationBreakdown(inserted, "recycle"));
                 }
                 
-                if (storable > 0)
+                if (dispensed > 0)
                 {
-                    tr.denominations_dispensed.AddRange(RandomDenominationBreakdown(storable, operation == "cashbox" ? "cashbox" : "recycle"));
+                    tr.denominations_dispensed.AddRange(RandomDenominationBreakdown(dispensed, operation == "cashbox" ? "cashbox" : "recycle"));
                 }
                 
                 
