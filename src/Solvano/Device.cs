@@ -390,14 +390,14 @@ namespace VALVAVO.Solvano
 		/// <param name="amount"></param>
 		public void Insert_Cash(int amount)
 		{
-			bool flag = false;
+			bool cashbox_only = false;
 			// A value is looked up as a recycle entry first; only values without one are treated
-			// as cashbox-only (flag).
+			// as cashbox-only.
 			int den_idx = FindDenomination(amount, "recycle");
 			if (den_idx == -1)
 			{
 				den_idx = FindDenomination(amount, "cashbox");
-				flag = true;
+				cashbox_only = true;
 			}
 
 			// A disabled denomination (Status false) is rejected before any stock or credit
@@ -413,7 +413,7 @@ namespace VALVAVO.Solvano
 			// credited.
 			if (ActiveTransaction.Operation == "refill")
 			{
-				if (den.Level < den.Float_Level && !flag)
+				if (den.Level < den.Float_Level && !cashbox_only)
 				{
 					den.Routing = "recycle";
 					den.Level++;
@@ -423,7 +423,7 @@ namespace VALVAVO.Solvano
 					return;
 				}
 			}
-			else if(flag)
+			else if(cashbox_only)
 			{
 				// Cashbox-only values always go to the cashbox, with no check against Max_Level.
 				den.Routing = "cashbox";
@@ -537,15 +537,15 @@ namespace VALVAVO.Solvano
 		/// <param name="ds"></param>
 		public void Dispense_Cash(List<Denomination> ds)
 		{
-			// val counts down as pieces leave, while min_den keeps the original total so the
+			// val counts down as pieces leave, while total keeps the amount asked for so the
 			// partial threshold stays fixed. For example, 3 x 20 gives 60, and partial mode stops
 			// after two pieces, when 20 is left (20 <= 30).
-			int min_den = 0;
+			int total = 0;
 			int val = 0;
 			foreach (var den in ds) 
 			{ 
 				val += (den.Level * den.Value);
-				min_den += (den.Level * den.Value);
+				total += (den.Level * den.Value);
 			}
 
 			ActiveTransaction.Requested = val;
@@ -612,7 +612,7 @@ namespace VALVAVO.Solvano
 
 						// In partial dispense mode, stop if remaining value is lower than half of the request
 						if (Globals.GetDispenseOutput() == DispenseOutput.PARTIAL
-							&& val <= min_den/2)
+							&& val <= total/2)
 						{
 							ActiveTransaction.Not_dispensed = val;
 							break;
@@ -648,10 +648,10 @@ namespace VALVAVO.Solvano
 					return;
 				}
 
-				int min_note = denominations[0].Value;
-				int min_idx = -1;
+				int next_value = denominations[0].Value;
+				int next_idx = -1;
 
-				// Get minimum denomination in the device (not in the cashbox)
+				// Get the next piece to dispense from the device (not from the cashbox)
 				for (int i = 0; i < denominations.Count; i++)
 				{
 					// The second test always holds, because Value <= rem_val makes its left side
@@ -661,10 +661,10 @@ namespace VALVAVO.Solvano
 					if (denominations[i].Routing == "recycle" 
 						&& denominations[i].Level > 0
 						&& denominations[i].Value <= rem_val 
-						&& denominations[i].Value - rem_val <= Math.Abs(min_note - rem_val))
+						&& denominations[i].Value - rem_val <= Math.Abs(next_value - rem_val))
 					{
-						min_idx = i;
-						min_note = denominations[i].Value;
+						next_idx = i;
+						next_value = denominations[i].Value;
 					}
 				}
 
@@ -674,22 +674,22 @@ namespace VALVAVO.Solvano
 					// In partial mode this check runs before each piece. With amount 35 the loop
 					// stops once rem_val is 17 or less (35/2 rounds down), and the rest goes to
 					// Not_dispensed.
-					min_idx = -1;
+					next_idx = -1;
 				}
 
-				if (min_idx != -1)
+				if (next_idx != -1)
 				{
 					// Slow down operation
 					Thread.Sleep(Globals.GetDispenseDelay());
 
-					rem_val -= min_note;
-					denominations[min_idx].Level--;
+					rem_val -= next_value;
+					denominations[next_idx].Level--;
 
 					bool exists = false;
 
 					for (int i = 0; i < ActiveTransaction.denominations_dispensed.Count; i++)
 					{
-						if (ActiveTransaction.denominations_dispensed[i].Value == denominations[min_idx].Value)
+						if (ActiveTransaction.denominations_dispensed[i].Value == denominations[next_idx].Value)
 						{
 							ActiveTransaction.denominations_dispensed[i].Level++;
 							exists = true;
@@ -698,11 +698,11 @@ namespace VALVAVO.Solvano
 					}
 					if (!exists)
 					{
-						Denomination new_den = new Denomination(denominations[min_idx].Value, denominations[min_idx].Currency ?? "", denominations[min_idx].Type ?? "", 1,
-						denominations[min_idx].Float_Level, denominations[min_idx].Max_Level, denominations[min_idx].Status, denominations[min_idx].Routing ?? "");
+						Denomination new_den = new Denomination(denominations[next_idx].Value, denominations[next_idx].Currency ?? "", denominations[next_idx].Type ?? "", 1,
+						denominations[next_idx].Float_Level, denominations[next_idx].Max_Level, denominations[next_idx].Status, denominations[next_idx].Routing ?? "");
 						ActiveTransaction.denominations_dispensed.Add(new_den);
 					}
-					ActiveTransaction.Dispensed += denominations[min_idx].Value;
+					ActiveTransaction.Dispensed += denominations[next_idx].Value;
 					LevelsChanged?.Invoke(this, EventArgs.Empty);
 				}
 				else
@@ -940,9 +940,9 @@ namespace VALVAVO.Solvano
 				// Closes every open PaymentWindow, not only the one this operation opened.
 				foreach (var item in Application.Current.Windows)
 				{
-					if (item is PaymentWindow)
+					if (item is PaymentWindow window)
 					{
-						(item as PaymentWindow).Close();
+						window.Close();
 						
 					}
 				}
