@@ -19,7 +19,7 @@ namespace VALVAVO
         {
             // Registration must come first, because Init resolves ServerService from the provider
             // built here.
-            LoadDepedencies();
+            LoadDependencies();
             Init();
         }
 
@@ -37,7 +37,7 @@ namespace VALVAVO
             serverService.RestartServer();
         }
 
-        private void LoadDepedencies()
+        private void LoadDependencies()
         {
             Services.AddSingleton<ServerService>();
             Services.AddScoped<Microsoft.AspNetCore.Http.IHttpContextAccessor, Microsoft.AspNetCore.Http.HttpContextAccessor>();
