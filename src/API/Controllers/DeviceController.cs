@@ -44,8 +44,8 @@ namespace VALVAVO.API.Controllers
                 denominations_dispensed = lastTransaction.denominations_dispensed.Select(MapDenomination).ToArray(),
                 denominations_transfered = lastTransaction.denominations_transfered.Select(MapDenomination).ToArray(),
                 roundUpForfeit = null as object,
-                tipsAmount = lastTransaction.TipsAmount as int?,
-                tipsPercentage = lastTransaction.TipsPercentage as int?,
+                tipsAmount = lastTransaction.TipsAmount,
+                tipsPercentage = lastTransaction.TipsPercentage,
                 deposit_execution = null as object
             };
 
@@ -100,8 +100,8 @@ namespace VALVAVO.API.Controllers
                 denominations_dispensed = activeTransaction.denominations_dispensed.Select(MapDenomination).ToArray(),
                 denominations_transfered = activeTransaction.denominations_transfered.Select(MapDenomination).ToArray(),
                 roundUpForfeit = null as object,
-                tipsAmount = activeTransaction.TipsAmount as int?,
-                tipsPercentage = activeTransaction.TipsPercentage as int?,
+                tipsAmount = activeTransaction.TipsAmount,
+                tipsPercentage = activeTransaction.TipsPercentage,
                 deposit_execution = null as object
             };
 

@@ -46,10 +46,10 @@ namespace VALVAVO.API.Controllers
                 }
 
                 // Check if current sender has an active queue entry
-                foreach (Solvano.Transaction transa in Globals.GetDevice().TransactionQueue)
+                foreach (Solvano.Transaction queued in Globals.GetDevice().TransactionQueue)
                 {
-                    if (transa.SenderIp != "" && senderIp != "" &&
-                        transa.SenderIp == senderIp && t.QueueAllowed &&
+                    if (queued.SenderIp != "" && senderIp != "" &&
+                        queued.SenderIp == senderIp && t.QueueAllowed &&
                         Globals.GetDevice().GetDeviceStatus() == "payment")
                     {
                         return SolvanoOk(new SolvanoResponse(4, "Other operation active").GetResponseBody());
@@ -122,8 +122,8 @@ namespace VALVAVO.API.Controllers
             if (Globals.GetDevice().GetDeviceStatus() != "payment")
                 return SolvanoOk(new SolvanoResponse(5, "No operation active").GetResponseBody());
 
-            var transa = Globals.GetDevice().ActiveTransaction;
-            if (transa.Inserted >= transa.TotalDue || transa.Inserted <= 0)
+            var payment = Globals.GetDevice().ActiveTransaction;
+            if (payment.Inserted >= payment.TotalDue || payment.Inserted <= 0)
                 return SolvanoOk(new SolvanoResponse(3, "Cannot process command").GetResponseBody());
 
             Globals.GetDevice().CommitTransaction();

@@ -101,13 +101,13 @@ namespace VALVAVO.API.Controllers
         }
 
         [HttpPost("Details")]
-        public ActionResult Details(UserId utente)
+        public ActionResult Details(UserId userId)
         {
             if (!CheckToken()) return SolvanoForbidden();
-            utente ??= new UserId { Id = 0 };
+            userId ??= new UserId { Id = 0 };
 
             var users = JsonConvert.DeserializeObject<List<User>>(users_json);
-            var user = users.Find(u => u.Id == utente.Id);
+            var user = users.Find(u => u.Id == userId.Id);
             if (user == null) return SolvanoOk(new SolvanoResponse(11, "User not found").GetResponseBody());
 
             var content = new
