@@ -71,7 +71,7 @@ namespace VALVAVO
 
             CurrencyComboBox.IsEnabled = false;
 
-            var port = int.TryParse(Port_Textbox.Text, out var parsedPort) ? (parsedPort) : (50301);
+            var port = int.TryParse(Port_Textbox.Text, out var parsedPort) ? parsedPort : 50301;
             Globals.SetPort(port);
 
 
@@ -94,8 +94,7 @@ namespace VALVAVO
                 // Generate only if file doesn't exist
                 if (!File.Exists(pfxFile))
                 {
-                    var gen = new CertificateGenerator();
-                    gen.CreateCertificates(pfxPath);
+                    new CertificateGenerator().CreateCertificates(pfxPath);
                 }
             }
             catch (Exception ex)
@@ -142,7 +141,7 @@ namespace VALVAVO
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            Environment.Exit(Environment.ExitCode); ;
+            Environment.Exit(Environment.ExitCode);
         }
     }
 }

@@ -56,26 +56,26 @@ namespace VALVAVO
             jsonObj["endTime"] = dateTo.Text.Trim();
 
 
-            var jsonoptionals = new JObject();
-            jsonoptionals["refill"] = op_refill.IsChecked ?? false;
-            jsonoptionals["withdrawal"] = op_withdrawal.IsChecked ?? false;
-            jsonoptionals["payment"] = op_payment.IsChecked ?? false;
-            jsonoptionals["empty"] = op_empty.IsChecked ?? false;
-            jsonoptionals["empty_coins"] = op_empty_coins.IsChecked ?? false;
-            jsonoptionals["empty_notes"] = op_empty_notes.IsChecked ?? false;
-            jsonoptionals["float"] = op_float.IsChecked ?? false;
-            jsonoptionals["float_Coins"] = op_float_coins.IsChecked ?? false;
-            jsonoptionals["float_notes"] = op_float_notes.IsChecked ?? false;
-            jsonoptionals["cashbox"] = op_cashbox.IsChecked ?? false;
-            jsonoptionals["cashbox_coins"] = op_coins.IsChecked ?? false;
-            jsonoptionals["cashbox_notes"] = op_notes.IsChecked ?? false;
-            jsonoptionals["withdrawal_denominations"] = op_withdrawal_denominations.IsChecked ?? false;
-            jsonoptionals["change_denominations"] = op_change_denominations.IsChecked ?? false;
-            jsonoptionals["correct_level"] = op_correct_level.IsChecked ?? false;
-            jsonoptionals["deposit"] = op_deposit.IsChecked ?? false;
-            jsonoptionals["register_closure"] = op_register_closure.IsChecked ?? false;
+            var jsonOperations = new JObject();
+            jsonOperations["refill"] = op_refill.IsChecked ?? false;
+            jsonOperations["withdrawal"] = op_withdrawal.IsChecked ?? false;
+            jsonOperations["payment"] = op_payment.IsChecked ?? false;
+            jsonOperations["empty"] = op_empty.IsChecked ?? false;
+            jsonOperations["empty_coins"] = op_empty_coins.IsChecked ?? false;
+            jsonOperations["empty_notes"] = op_empty_notes.IsChecked ?? false;
+            jsonOperations["float"] = op_float.IsChecked ?? false;
+            jsonOperations["float_Coins"] = op_float_coins.IsChecked ?? false;
+            jsonOperations["float_notes"] = op_float_notes.IsChecked ?? false;
+            jsonOperations["cashbox"] = op_cashbox.IsChecked ?? false;
+            jsonOperations["cashbox_coins"] = op_coins.IsChecked ?? false;
+            jsonOperations["cashbox_notes"] = op_notes.IsChecked ?? false;
+            jsonOperations["withdrawal_denominations"] = op_withdrawal_denominations.IsChecked ?? false;
+            jsonOperations["change_denominations"] = op_change_denominations.IsChecked ?? false;
+            jsonOperations["correct_level"] = op_correct_level.IsChecked ?? false;
+            jsonOperations["deposit"] = op_deposit.IsChecked ?? false;
+            jsonOperations["register_closure"] = op_register_closure.IsChecked ?? false;
 
-            jsonObj["operations"] = jsonoptionals;
+            jsonObj["operations"] = jsonOperations;
             SolvanoSendAsync(cmd, jsonObj.ToString());
             Close();
         }

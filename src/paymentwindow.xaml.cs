@@ -91,8 +91,7 @@ namespace VALVAVO
         {
             int value = Convert.ToInt32((sender as Button).Tag);
 
-            var solvanoDevice = VALVAVO.Solvano.Globals.GetDevice();
-            solvanoDevice.Insert_Cash(value);
+            Globals.GetDevice().Insert_Cash(value);
         }
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
@@ -164,7 +163,7 @@ namespace VALVAVO
                 .Select(d => d.Value)
                 .DefaultIfEmpty(1)
                 .Min();
-            decimal manciaFinale = (decimal)t.Requested * (decimal)mancia / (100m * smallest_denom);
+            decimal manciaFinale = (decimal)t.Requested * mancia / (100m * smallest_denom);
             t.TipsAmount = (int)Math.Round(manciaFinale, MidpointRounding.AwayFromZero) * smallest_denom;
             t.TipsPercentage = mancia;
             Globals.GetLogger().WriteActiveTransaction();
